@@ -1,0 +1,91 @@
+// Stand-in for ArcObjects (ESRI.ArcGIS.ADF.CATIDs) and for the registration tool that runs a
+// component's register functions. Not the real library: the category ids are the stand-in's own.
+using System;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using Microsoft.Win32;
+
+namespace ESRI.ArcGIS.ADF.CATIDs
+{
+    // Writes and removes "<class key>\Implemented Categories\{category}" under HKEY_CLASSES_ROOT.
+    public static class ComponentCategory
+    {
+        private const string ClassesRoot = "HKEY_CLASSES_ROOT\\";
+
+        private static string KeyOf(string regKey, string category)
+        {
+            return regKey.Substring(ClassesRoot.Length) + "\\Implemented Categories\\" + category;
+        }
+
+        public static void Register(string regKey, string category)
+        {
+            Registry.ClassesRoot.CreateSubKey(KeyOf(regKey, category)).Close();
+        }
+
+        public static void Unregister(string regKey, string category)
+        {
+            Registry.ClassesRoot.DeleteSubKeyTree(KeyOf(regKey, category), false);
+        }
+    }
+
+    public static class MxExtension
+    {
+        public const string CATID = "{4B0E7A1C-5D2F-4C8E-9A31-6E2B7D90F101}";
+        public static void Register(string regKey) { ComponentCategory.Register(regKey, CATID); }
+        public static void Unregister(string regKey) { ComponentCategory.Unregister(regKey, CATID); }
+    }
+
+    public static class SxExtensions
+    {
+        public const string CATID = "{4B0E7A1C-5D2F-4C8E-9A31-6E2B7D90F102}";
+        public static void Register(string regKey) { ComponentCategory.Register(regKey, CATID); }
+        public static void Unregister(string regKey) { ComponentCategory.Unregister(regKey, CATID); }
+    }
+
+    public static class GxExtensions
+    {
+        public const string CATID = "{4B0E7A1C-5D2F-4C8E-9A31-6E2B7D90F103}";
+        public static void Register(string regKey) { ComponentCategory.Register(regKey, CATID); }
+        public static void Unregister(string regKey) { ComponentCategory.Unregister(regKey, CATID); }
+    }
+
+    public static class GMxExtensions
+    {
+        public const string CATID = "{4B0E7A1C-5D2F-4C8E-9A31-6E2B7D90F104}";
+        public static void Register(string regKey) { ComponentCategory.Register(regKey, CATID); }
+        public static void Unregister(string regKey) { ComponentCategory.Unregister(regKey, CATID); }
+    }
+
+    public static class MxCommandBars
+    {
+        public const string CATID = "{4B0E7A1C-5D2F-4C8E-9A31-6E2B7D90F105}";
+        public static void Register(string regKey) { ComponentCategory.Register(regKey, CATID); }
+        public static void Unregister(string regKey) { ComponentCategory.Unregister(regKey, CATID); }
+    }
+
+    public static class MxCommands
+    {
+        public const string CATID = "{4B0E7A1C-5D2F-4C8E-9A31-6E2B7D90F106}";
+        public static void Register(string regKey) { ComponentCategory.Register(regKey, CATID); }
+        public static void Unregister(string regKey) { ComponentCategory.Unregister(regKey, CATID); }
+    }
+
+    // Runs a class's [ComRegisterFunction] or [ComUnregisterFunction] methods, as a registration
+    // with /codebase does: a method taking a string gets the class's key under HKEY_CLASSES_ROOT.
+    public static class ESRIRegAsm
+    {
+        public static void Register(Type type) { Run(type, typeof(ComRegisterFunctionAttribute)); }
+
+        public static void Unregister(Type type) { Run(type, typeof(ComUnregisterFunctionAttribute)); }
+
+        private static void Run(Type type, Type attribute)
+        {
+            foreach (MethodInfo method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (!method.IsDefined(attribute, false)) continue;
+                bool takesKey = method.GetParameters()[0].ParameterType == typeof(string);
+                method.Invoke(null, new object[] { takesKey ? (object)("HKEY_CLASSES_ROOT\\CLSID\\{" + type.GUID + "}") : type });
+            }
+        }
+    }
+}
