@@ -248,7 +248,7 @@ namespace ArcLCM.Extension
 
         public esriExtensionState ExtState
         {
-            get { return this._ExtState; }
+            get { return this.fExtensionState; }
         }
         #endregion
 
