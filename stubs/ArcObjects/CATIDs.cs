@@ -7,68 +7,41 @@ using Microsoft.Win32;
 
 namespace ESRI.ArcGIS.ADF.CATIDs
 {
-    // Writes and removes "<class key>\Implemented Categories\{category}" under HKEY_CLASSES_ROOT.
-    public static class ComponentCategory
+    // Writes and removes "<class key>\Implemented Categories\{category}" under HKEY_CLASSES_ROOT;
+    // the category id is the GUID of the category's class.
+    public abstract class ComponentCategory<T>
     {
         private const string ClassesRoot = "HKEY_CLASSES_ROOT\\";
 
-        private static string KeyOf(string regKey, string category)
+        public static string CATID { get { return typeof(T).GUID.ToString("B").ToUpperInvariant(); } }
+
+        private static string KeyOf(string regKey)
         {
-            return regKey.Substring(ClassesRoot.Length) + "\\Implemented Categories\\" + category;
+            return regKey.Substring(ClassesRoot.Length) + "\\Implemented Categories\\" + CATID;
         }
 
-        public static void Register(string regKey, string category)
+        public static void Register(string regKey)
         {
-            Registry.ClassesRoot.CreateSubKey(KeyOf(regKey, category)).Close();
+            Registry.ClassesRoot.CreateSubKey(KeyOf(regKey)).Close();
         }
 
-        public static void Unregister(string regKey, string category)
+        public static void Unregister(string regKey)
         {
-            Registry.ClassesRoot.DeleteSubKeyTree(KeyOf(regKey, category), false);
+            Registry.ClassesRoot.DeleteSubKeyTree(KeyOf(regKey), false);
         }
     }
 
-    public static class MxExtension
-    {
-        public const string CATID = "{4B0E7A1C-5D2F-4C8E-9A31-6E2B7D90F101}";
-        public static void Register(string regKey) { ComponentCategory.Register(regKey, CATID); }
-        public static void Unregister(string regKey) { ComponentCategory.Unregister(regKey, CATID); }
-    }
+    [Guid("4B0E7A1C-5D2F-4C8E-9A31-6E2B7D90F101")] public sealed class MxExtension : ComponentCategory<MxExtension> { }
 
-    public static class SxExtensions
-    {
-        public const string CATID = "{4B0E7A1C-5D2F-4C8E-9A31-6E2B7D90F102}";
-        public static void Register(string regKey) { ComponentCategory.Register(regKey, CATID); }
-        public static void Unregister(string regKey) { ComponentCategory.Unregister(regKey, CATID); }
-    }
+    [Guid("4B0E7A1C-5D2F-4C8E-9A31-6E2B7D90F102")] public sealed class SxExtensions : ComponentCategory<SxExtensions> { }
 
-    public static class GxExtensions
-    {
-        public const string CATID = "{4B0E7A1C-5D2F-4C8E-9A31-6E2B7D90F103}";
-        public static void Register(string regKey) { ComponentCategory.Register(regKey, CATID); }
-        public static void Unregister(string regKey) { ComponentCategory.Unregister(regKey, CATID); }
-    }
+    [Guid("4B0E7A1C-5D2F-4C8E-9A31-6E2B7D90F103")] public sealed class GxExtensions : ComponentCategory<GxExtensions> { }
 
-    public static class GMxExtensions
-    {
-        public const string CATID = "{4B0E7A1C-5D2F-4C8E-9A31-6E2B7D90F104}";
-        public static void Register(string regKey) { ComponentCategory.Register(regKey, CATID); }
-        public static void Unregister(string regKey) { ComponentCategory.Unregister(regKey, CATID); }
-    }
+    [Guid("4B0E7A1C-5D2F-4C8E-9A31-6E2B7D90F104")] public sealed class GMxExtensions : ComponentCategory<GMxExtensions> { }
 
-    public static class MxCommandBars
-    {
-        public const string CATID = "{4B0E7A1C-5D2F-4C8E-9A31-6E2B7D90F105}";
-        public static void Register(string regKey) { ComponentCategory.Register(regKey, CATID); }
-        public static void Unregister(string regKey) { ComponentCategory.Unregister(regKey, CATID); }
-    }
+    [Guid("4B0E7A1C-5D2F-4C8E-9A31-6E2B7D90F105")] public sealed class MxCommandBars : ComponentCategory<MxCommandBars> { }
 
-    public static class MxCommands
-    {
-        public const string CATID = "{4B0E7A1C-5D2F-4C8E-9A31-6E2B7D90F106}";
-        public static void Register(string regKey) { ComponentCategory.Register(regKey, CATID); }
-        public static void Unregister(string regKey) { ComponentCategory.Unregister(regKey, CATID); }
-    }
+    [Guid("4B0E7A1C-5D2F-4C8E-9A31-6E2B7D90F106")] public sealed class MxCommands : ComponentCategory<MxCommands> { }
 
     // Runs a class's [ComRegisterFunction] or [ComUnregisterFunction] methods, as a registration
     // with /codebase does: a method taking a string gets the class's key under HKEY_CLASSES_ROOT.

@@ -21,7 +21,7 @@ namespace ArcLCM.Tests
             {
                 var shown = Host.Answer("Proceed");
                 Assert.True(host.Server.MessageDialog("LCM title", "LCM text", "Proceed", "Stop"));
-                Assert.Contains("LCM title", shown);
+                Assert.Equal("LCM title", shown[0]);
                 Assert.Contains("LCM text", shown);
             }
         }
