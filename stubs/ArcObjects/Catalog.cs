@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using ESRI.ArcGIS.Catalog;
+using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Framework;
 
 namespace ESRI.ArcGIS.Catalog
@@ -36,16 +37,9 @@ namespace ESRI.ArcGIS.Catalog
         IGxFolder ConnectFolder(string folderName);
     }
 
-    public class EnumGxObjectClass : IEnumGxObject
+    public class EnumGxObjectClass : ObjectEnumerator<IGxObject>, IEnumGxObject
     {
-        private readonly List<IGxObject> objects;
-        private int next;
-
-        public EnumGxObjectClass(List<IGxObject> objects) { this.objects = objects; }
-
-        public void Reset() { next = 0; }
-
-        public IGxObject Next() { return next < objects.Count ? objects[next++] : null; }
+        public EnumGxObjectClass(List<IGxObject> objects) : base(objects) { }
     }
 
     public class GxObjectClass : IGxObject

@@ -129,7 +129,7 @@ namespace ESRI.ArcGIS.DataSourcesRaster
 
         public RasterDatasetClass(string fileName)
         {
-            FilePath = fileName.EndsWith(".rst", StringComparison.OrdinalIgnoreCase) ? fileName.Substring(0, fileName.Length - 4) : fileName;
+            FilePath = WithoutRstExtension(fileName);
             foreach (string line in File.ReadAllLines(FilePath + ".rdc"))
             {
                 if (line.Length < 14) continue;
@@ -216,8 +216,7 @@ namespace ESRI.ArcGIS.DataSourcesRaster
         public IDataset SaveAs(string Name, IWorkspace workspace, string format)
         {
             if (!CanSaveAs(format)) throw new COMException("Cannot save as " + format);
-            string target = Path.Combine(((RasterWorkspaceClass)workspace).PathName, Name);
-            target = target.EndsWith(".rst", StringComparison.OrdinalIgnoreCase) ? target.Substring(0, target.Length - 4) : target;
+            string target = WithoutRstExtension(Path.Combine(((RasterWorkspaceClass)workspace).PathName, Name));
             File.Copy(FilePath + ".rst", target + ".rst", true);
             List<string> lines = HeaderKeys.Select(key => RdcLine(key, header[key])).ToList();
             lines.Add(RdcLine("min. value", cells.Min()));
@@ -226,6 +225,11 @@ namespace ESRI.ArcGIS.DataSourcesRaster
             lines.AddRange(legend.Select(code => RdcLine("code" + code.Key.PadLeft(7), code.Value)));
             File.WriteAllLines(target + ".rdc", lines);
             return new RasterDatasetClass(target);
+        }
+
+        private static string WithoutRstExtension(string fileName)
+        {
+            return fileName.EndsWith(".rst", StringComparison.OrdinalIgnoreCase) ? fileName.Substring(0, fileName.Length - 4) : fileName;
         }
 
         private static string RdcLine(string key, object value)

@@ -2,6 +2,7 @@
 // an in-memory table. Only what the plug-in calls. Not the real library.
 using System;
 using System.Collections.Generic;
+using ESRI.ArcGIS.esriSystem;
 
 namespace ESRI.ArcGIS.Geometry
 {
@@ -64,14 +65,9 @@ namespace ESRI.ArcGIS.Geodatabase
         IDatasetName Next();
     }
 
-    public class EnumDatasetClass : IEnumDataset, IEnumDatasetName
+    public class EnumDatasetClass : ObjectEnumerator<IDataset>, IEnumDataset, IEnumDatasetName
     {
-        private readonly List<IDataset> datasets;
-        private int next;
-
-        public EnumDatasetClass(List<IDataset> datasets) { this.datasets = datasets; }
-
-        public IDataset Next() { return next < datasets.Count ? datasets[next++] : null; }
+        public EnumDatasetClass(List<IDataset> datasets) : base(datasets) { }
 
         IDatasetName IEnumDatasetName.Next() { return (IDatasetName)Next(); }
     }
@@ -188,14 +184,11 @@ namespace ESRI.ArcGIS.Geodatabase
             public void Store() { }
         }
 
-        private class CursorClass : ICursor
+        private class CursorClass : ObjectEnumerator<RowClass>, ICursor
         {
-            private readonly List<RowClass> rows;
-            private int next;
+            public CursorClass(List<RowClass> rows) : base(rows) { }
 
-            public CursorClass(List<RowClass> rows) { this.rows = rows; }
-
-            public IRow NextRow() { return next < rows.Count ? rows[next++] : null; }
+            public IRow NextRow() { return Next(); }
         }
     }
 }

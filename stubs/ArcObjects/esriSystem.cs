@@ -40,6 +40,19 @@ namespace ESRI.ArcGIS.esriSystem
         }
     }
 
+    // Hands out the objects of a list one by one, then null.
+    public class ObjectEnumerator<T> where T : class
+    {
+        private readonly IList<T> objects;
+        private int next;
+
+        public ObjectEnumerator(IList<T> objects) { this.objects = objects; }
+
+        public void Reset() { next = 0; }
+
+        public T Next() { return next < objects.Count ? objects[next++] : null; }
+    }
+
     public interface IObjectFactory
     {
         object Create(string progID);
