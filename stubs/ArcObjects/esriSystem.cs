@@ -1,7 +1,6 @@
 // Stand-in for ArcObjects (ESRI.ArcGIS.esriSystem): only what the plug-in calls. Not the real library.
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 
 namespace ESRI.ArcGIS.esriSystem
 {
