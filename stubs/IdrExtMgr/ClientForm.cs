@@ -18,10 +18,10 @@ namespace IdrExtMgr
         {
             Text = "IdrExtMgr " + string.Join(" ", args);
             Controls.Add(shown);
-            Show("arguments: " + string.Join(" ", args));
+            ShowLine("arguments: " + string.Join(" ", args));
         }
 
-        private void Show(string line)
+        private void ShowLine(string line)
         {
             shown.Items.Add(line);
             Console.WriteLine(line);
@@ -38,7 +38,7 @@ namespace IdrExtMgr
                 base.WndProc(ref m);
                 return;
             }
-            Show("received " + Received[Received.Count - 1]);
+            ShowLine("received " + Received[Received.Count - 1]);
         }
 
         [STAThread]

@@ -11,6 +11,9 @@ namespace ArcLCM.Extension
     public static partial class WindowsAPIWrapper
     {
         private static readonly MethodInfo WndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
+        private static readonly MethodInfo MonoGetExitCodeProcess = typeof(System.Diagnostics.Process).Assembly.GetType("Microsoft.Win32.NativeMethods")
+            .GetMethod("GetExitCodeProcess", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic,
+                       null, new Type[] { typeof(IntPtr), typeof(int).MakeByRefType() }, null);
 
         public static int SendMessage(IntPtr hWnd, uint Msg, int wParam, int lParam)
         {
@@ -45,11 +48,8 @@ namespace ArcLCM.Extension
         {
             lpExitCode = 0;
             if (hProcess == IntPtr.Zero) return false;
-            MethodInfo getExitCode = typeof(System.Diagnostics.Process).Assembly.GetType("Microsoft.Win32.NativeMethods")
-                .GetMethod("GetExitCodeProcess", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic,
-                           null, new Type[] { typeof(IntPtr), typeof(int).MakeByRefType() }, null);
             object[] args = { hProcess, 0 };
-            bool result = (bool)getExitCode.Invoke(null, args);
+            bool result = (bool)MonoGetExitCodeProcess.Invoke(null, args);
             lpExitCode = (uint)(int)args[1];
             return result;
         }
