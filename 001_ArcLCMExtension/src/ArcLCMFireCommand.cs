@@ -615,7 +615,8 @@ namespace ArcLCM.Extension
             }
             catch (Exception)
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(workspace);
+                if (workspace != null)
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(workspace);
                 workspace = null;
                 System.GC.Collect();
                 return null;
@@ -1324,7 +1325,8 @@ namespace ArcLCM.Extension
                 catch (Exception Ex)
                 {
                     System.Diagnostics.Debug.WriteLine(Ex.Message);                    
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(ret);
+                    if (ret != null)
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(ret);
                     ret = null;
                     System.GC.Collect();
                     return null;
@@ -1534,7 +1536,8 @@ namespace ArcLCM.Extension
             }
             catch (Exception eError1)
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(workspaceOut);
+                if (workspaceOut != null)
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(workspaceOut);
                 workspaceOut = null;
                 System.GC.Collect();
                 throw eError1;
@@ -1605,7 +1608,7 @@ namespace ArcLCM.Extension
                     else if (bColorMapHasBeenUsed)
                     {
                         String qualPallateFile = Utilities.GetLCMRegisterdPath() + @"Symbols\Qual.smp";
-                        CreateDefaultUniqueValueRenderer(pRasLyr, qualPallateFile,
+                        pRasLyr.Renderer = CreateDefaultUniqueValueRenderer(pRasLyr, qualPallateFile,
                                                                 System.IO.Path.ChangeExtension(FileName, ".rdc"));
                     }
                 }
@@ -1648,7 +1651,8 @@ namespace ArcLCM.Extension
             catch (Exception)
             {
                 System.Windows.Forms.MessageBox.Show("The LCM application requires an input raster file for model analysis be read from a regular Windows file directory.","Error in LCM");
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(rasterWorkspace);
+                if (rasterWorkspace != null)
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(rasterWorkspace);
                 rasterWorkspace = null;
                 System.GC.Collect();
                 return null;
@@ -1683,7 +1687,8 @@ namespace ArcLCM.Extension
             catch (Exception)
             {
                 System.Windows.Forms.MessageBox.Show("Failed to open the workspace.", "Error in LCM");
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(ret);
+                if (ret != null)
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(ret);
                 ret = null;
                 System.GC.Collect();
                 return null;

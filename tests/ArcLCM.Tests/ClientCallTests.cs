@@ -76,6 +76,7 @@ namespace ArcLCM.Tests
                 var shown = Host.Answer("OK");
                 host.Server.OpenRasterWorkspace(Path.Combine(host.Dir, "missing"));
                 Assert.Contains(shown, text => text != null && text.StartsWith("The LCM application requires an input raster file"));
+                Assert.Empty(host.Reported);
             }
         }
 
