@@ -172,7 +172,7 @@ namespace ArcLCM.Extension
                 fAppIndex = -1;
                 fAppIndex = GetAppRotIndex(fApplication);
 
-                fExecutablePath = Environment.CurrentDirectory;
+                fExecutablePath = Environment.CurrentDirectory + @"\";
 
                 fLCMExtension = fApplication.FindExtensionByName(rsLCMEXTENSION) as ILCMExtension;
             }
@@ -648,11 +648,11 @@ namespace ArcLCM.Extension
                 System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(DirPath);
 
                 // Add support for hidden folders
-                dir.Attributes = System.IO.FileAttributes.Normal;
+                dir.Attributes = RemoveAttribute(dir.Attributes, System.IO.FileAttributes.ReadOnly);
 
                 foreach (System.IO.FileInfo file in dir.GetFiles())
                 {
-                    file.Attributes = System.IO.FileAttributes.Normal;
+                    file.Attributes = RemoveAttribute(file.Attributes, System.IO.FileAttributes.ReadOnly);
                 }
                 foreach (System.IO.DirectoryInfo dirChild in dir.GetDirectories())
                 {
@@ -1234,10 +1234,11 @@ namespace ArcLCM.Extension
 
         private List<IRgbColor> GetRGBColorsFromIDRPalleteFile(String sPalleteFileName)
         {
+            System.IO.BinaryReader binReader = null;
             try
             {
                 List<IRgbColor> IdrColorList = new List<IRgbColor>();
-                System.IO.BinaryReader binReader = new System.IO.BinaryReader(System.IO.File.Open(sPalleteFileName, System.IO.FileMode.Open,
+                binReader = new System.IO.BinaryReader(System.IO.File.Open(sPalleteFileName, System.IO.FileMode.Open,
                                        System.IO.FileAccess.Read, System.IO.FileShare.Read));
                 binReader.BaseStream.Seek(12, System.IO.SeekOrigin.Begin);
                 UInt16 numColors = binReader.ReadUInt16();
@@ -1263,6 +1264,7 @@ namespace ArcLCM.Extension
             }
             catch (Exception Ex)
             {
+                if (binReader != null) binReader.Close();
                 System.Windows.Forms.MessageBox.Show("Exception happens in GetRGBColorsFromIDRPalleteFile()");
                 System.Console.WriteLine("{0} caught and ignored. Using default values.", Ex.GetType().Name);
                 return null;

@@ -42,9 +42,8 @@ namespace ArcLCM.Extension
 
         public int ItemCount
         {
-            // Two items are reported, but GetItemInfo fills in only position 0; position 1 gets no
-            // command ID.
-            get { return 2; }
+            // One item, the command that GetItemInfo fills in at position 0.
+            get { return 1; }
         }
 
         public string Name
