@@ -413,7 +413,7 @@ namespace ArcLCM.Extension
                     startIndex = endIndex + 1;
                     endIndex = sParamStr.IndexOf(ArcLCMFireCommand.PARAM_SEPERATOR, startIndex);
                     String sCurPara = sParamStr.Substring(startIndex, endIndex - startIndex);
-                    sParamList.Add(sCurPara);                    
+                    sParamList.Add(sCurPara.Replace("%2C", ArcLCMFireCommand.PARAM_SEPERATOR).Replace("%25", "%"));                    
                 }
             }
 

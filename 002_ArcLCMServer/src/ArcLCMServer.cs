@@ -100,13 +100,22 @@ namespace ArcLCM.Server
             catch (Exception ex) { throw ex; }
         }
 
+        /// <summary>
+        /// A value as one field of a comma-separated list: "%" and "," become "%25" and "%2C", which
+        /// the host window turns back when it parses the list.
+        /// </summary>
+        private static string Field(string Value)
+        {
+            return ("" + Value).Replace("%", "%25").Replace(PARAM_SEPERATOR, "%2C");
+        }
+
         public Boolean MessageDialog(string Title, string Text, string OKText, string CancelText)
         {
             try
             {
                 // The leading 4 is the count of fields that follow; every field ends with a comma,
-                // so a value containing a comma shifts the fields the host reads.
-                string paramList = "4," + Title + "," + Text + "," + OKText + "," + CancelText + ",";
+                // so commas within a value are escaped.
+                string paramList = "4," + Field(Title) + "," + Field(Text) + "," + Field(OKText) + "," + Field(CancelText) + ",";
                 WindowsAPIWrapper.SendWindowsStringMessage(hExtWnd, wpMESSAGE_DIALOG, paramList);
                 return true;
             }
@@ -118,7 +127,7 @@ namespace ArcLCM.Server
             {
                 // One field follows the count; the call returns true once sent, whatever the host
                 // does with it.
-                string paramList = "1," + FileName + ",";
+                string paramList = "1," + Field(FileName) + ",";
                 WindowsAPIWrapper.SendWindowsStringMessage(hExtWnd, wpCREATE_RASTER_LAYER_FROM_FILE, paramList);
                 return true;
             }
@@ -142,7 +151,7 @@ namespace ArcLCM.Server
             {
                 // Four fields follow the count: file name, display type, palette file, and the
                 // sole-layer-copy flag appended below as 1 or 0.
-                string paramList = "4," + FileName + "," + DisplayType.ToString() + "," + PaletteFileToUse + ",";
+                string paramList = "4," + Field(FileName) + "," + DisplayType.ToString() + "," + Field(PaletteFileToUse) + ",";
                 if (bForceSoleLayerCopy)
                     paramList += "1,";
                 else
@@ -156,7 +165,7 @@ namespace ArcLCM.Server
         {
             try
             {
-                string paramList = "1," + FilePath + ",";
+                string paramList = "1," + Field(FilePath) + ",";
                 WindowsAPIWrapper.SendWindowsStringMessage(hExtWnd, wpOPEN_RASTER_WORKSPACE, paramList);
                 return true;
             }
@@ -175,7 +184,7 @@ namespace ArcLCM.Server
             try
             {
                 // Two fields follow the count: source file, then destination file.
-                string paramList = "2," + FromFileName + "," + ToFileName + ",";
+                string paramList = "2," + Field(FromFileName) + "," + Field(ToFileName) + ",";
                 WindowsAPIWrapper.SendWindowsStringMessage(hExtWnd, wpCOPY_TO_RST, paramList);
             }
             catch (Exception ex) { throw ex; }
@@ -206,7 +215,7 @@ namespace ArcLCM.Server
             {
                 // Two fields follow the count: the value type as decimal text, then the string
                 // value.
-                string paramList = "2," + ValueType.ToString() + "," + StrValue + ",";
+                string paramList = "2," + ValueType.ToString() + "," + Field(StrValue) + ",";
                 WindowsAPIWrapper.SendWindowsStringMessage(hExtWnd, wpSEND_STR_VALUE, paramList);
             }
             catch (Exception ex) { throw ex; }

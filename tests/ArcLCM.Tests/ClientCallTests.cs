@@ -23,6 +23,10 @@ namespace ArcLCM.Tests
                 Assert.True(host.Server.MessageDialog("LCM title", "LCM text", "Proceed", "Stop"));
                 Assert.Equal("LCM title", shown[0]);
                 Assert.Contains("LCM text", shown);
+
+                shown = Host.Answer("Proceed");
+                host.Server.MessageDialog("Title, with a comma", "LCM text", "Proceed", "Stop");
+                Assert.Equal("Title, with a comma", shown[0]);
             }
         }
 
