@@ -309,33 +309,12 @@ namespace ArcLCM.Extension
 
         private IntPtr StartProcess(String ProgramName, String Arguments)
         {
-            WindowsAPIWrapper.STARTUPINFO si;
-            si = new WindowsAPIWrapper.STARTUPINFO();
-
-            WindowsAPIWrapper.PROCESS_INFORMATION pi;
-            pi = new WindowsAPIWrapper.PROCESS_INFORMATION();
-
-            si.cb = Marshal.SizeOf(si);
-
             try
             {
-                Boolean Result;
-                WindowsAPIWrapper.SECURITY_ATTRIBUTES sec1;
-                sec1 = new WindowsAPIWrapper.SECURITY_ATTRIBUTES();
-
-                WindowsAPIWrapper.SECURITY_ATTRIBUTES sec2;
-                sec2 = new WindowsAPIWrapper.SECURITY_ATTRIBUTES();
-
                 System.Diagnostics.Process myP = new System.Diagnostics.Process();
                 myP.StartInfo.FileName = ProgramName;
                 myP.StartInfo.Arguments = Arguments;
                 myP.Start();
-                Result = true;
-
-                if (!Result)
-                {
-                    throw new ArgumentException(rsCANTRUN);
-                }
                 return myP.Handle;
             }
             catch (System.Exception) { throw new ArgumentException(rsCANTRUN); }

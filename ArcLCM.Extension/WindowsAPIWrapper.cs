@@ -19,22 +19,6 @@ namespace ArcLCM.Extension
             public string lpData;
         }
 
-        [StructLayout(LayoutKind.Sequential)]
-        public struct STARTUPINFO
-        {
-            public int cb;
-        }
-
-        [StructLayout(LayoutKind.Sequential)]
-        public struct PROCESS_INFORMATION
-        {
-        }
-
-        [StructLayout(LayoutKind.Sequential)]
-        public struct SECURITY_ATTRIBUTES
-        {
-        }
-
         /// <summary>
         /// Sends the string to the window as WM_COPYDATA, with the request code in wParam.
         /// </summary>
