@@ -211,7 +211,6 @@ namespace ArcLCM.Extension
             get
             {
                 UInt32 exitCode;
-                Boolean topChecked = false;
 
                 if (fLCMExtension.Process.Equals(null))
                 {
@@ -245,8 +244,7 @@ namespace ArcLCM.Extension
                     }
                 }         
                      
-                topChecked = fChecked;                
-                return topChecked;
+                return fChecked;
             }
         }
         public Boolean Enabled
@@ -432,9 +430,7 @@ namespace ArcLCM.Extension
             {
                 if (m.WParam.ToInt32() == wpMESSAGE_DIALOG)
                 {
-                    WindowsAPIWrapper.COPYDATASTRUCT MyCDS = new WindowsAPIWrapper.COPYDATASTRUCT();
-                    Type MyCDSType = MyCDS.GetType();
-                    MyCDS = (WindowsAPIWrapper.COPYDATASTRUCT)m.GetLParam(MyCDSType);
+                    WindowsAPIWrapper.COPYDATASTRUCT MyCDS = (WindowsAPIWrapper.COPYDATASTRUCT)m.GetLParam(typeof(WindowsAPIWrapper.COPYDATASTRUCT));
                     List<String> sParamList = ParseParamStr(MyCDS.lpData);
 
                     String Title = sParamList[0];
@@ -446,9 +442,7 @@ namespace ArcLCM.Extension
                 }
                 else if (m.WParam.ToInt32() == wpCREATE_RASTER_LAYER_FROM_FILE)
                 {
-                    WindowsAPIWrapper.COPYDATASTRUCT MyCDS = new WindowsAPIWrapper.COPYDATASTRUCT();
-                    Type MyCDSType = MyCDS.GetType();
-                    MyCDS = (WindowsAPIWrapper.COPYDATASTRUCT)m.GetLParam(MyCDSType);
+                    WindowsAPIWrapper.COPYDATASTRUCT MyCDS = (WindowsAPIWrapper.COPYDATASTRUCT)m.GetLParam(typeof(WindowsAPIWrapper.COPYDATASTRUCT));
                     List<String> sParamList = ParseParamStr(MyCDS.lpData);
 
                     String FileName = sParamList[0];
@@ -457,9 +451,7 @@ namespace ArcLCM.Extension
                 }
                 else if (m.WParam.ToInt32() == wpDISPLAY_MAP)
                 {
-                    WindowsAPIWrapper.COPYDATASTRUCT MyCDS = new WindowsAPIWrapper.COPYDATASTRUCT();
-                    Type MyCDSType = MyCDS.GetType();
-                    MyCDS = (WindowsAPIWrapper.COPYDATASTRUCT)m.GetLParam(MyCDSType);
+                    WindowsAPIWrapper.COPYDATASTRUCT MyCDS = (WindowsAPIWrapper.COPYDATASTRUCT)m.GetLParam(typeof(WindowsAPIWrapper.COPYDATASTRUCT));
                     List<String> sParamList = ParseParamStr(MyCDS.lpData);
 
                     String FileName = sParamList[0];
@@ -472,9 +464,7 @@ namespace ArcLCM.Extension
                 }
                 else if (m.WParam.ToInt32() == wpOPEN_RASTER_WORKSPACE)
                 {
-                    WindowsAPIWrapper.COPYDATASTRUCT MyCDS = new WindowsAPIWrapper.COPYDATASTRUCT();
-                    Type MyCDSType = MyCDS.GetType();
-                    MyCDS = (WindowsAPIWrapper.COPYDATASTRUCT)m.GetLParam(MyCDSType);
+                    WindowsAPIWrapper.COPYDATASTRUCT MyCDS = (WindowsAPIWrapper.COPYDATASTRUCT)m.GetLParam(typeof(WindowsAPIWrapper.COPYDATASTRUCT));
                     List<String> sParamList = ParseParamStr(MyCDS.lpData);
 
                     String FilePath = sParamList[0];
@@ -482,9 +472,7 @@ namespace ArcLCM.Extension
                 }
                 else if (m.WParam.ToInt32() == wpCOPY_TO_RST)
                 {
-                    WindowsAPIWrapper.COPYDATASTRUCT MyCDS = new WindowsAPIWrapper.COPYDATASTRUCT();
-                    Type MyCDSType = MyCDS.GetType();
-                    MyCDS = (WindowsAPIWrapper.COPYDATASTRUCT)m.GetLParam(MyCDSType);
+                    WindowsAPIWrapper.COPYDATASTRUCT MyCDS = (WindowsAPIWrapper.COPYDATASTRUCT)m.GetLParam(typeof(WindowsAPIWrapper.COPYDATASTRUCT));
                     List<String> sParamList = ParseParamStr(MyCDS.lpData);
 
                     String FromFileName = sParamList[0];
@@ -502,9 +490,7 @@ namespace ArcLCM.Extension
                 }
                 else if (m.WParam.ToInt32() == wpSEND_STR_VALUE)
                 {
-                    WindowsAPIWrapper.COPYDATASTRUCT MyCDS = new WindowsAPIWrapper.COPYDATASTRUCT();
-                    Type MyCDSType = MyCDS.GetType();
-                    MyCDS = (WindowsAPIWrapper.COPYDATASTRUCT)m.GetLParam(MyCDSType);
+                    WindowsAPIWrapper.COPYDATASTRUCT MyCDS = (WindowsAPIWrapper.COPYDATASTRUCT)m.GetLParam(typeof(WindowsAPIWrapper.COPYDATASTRUCT));
                     List<String> sParamList = ParseParamStr(MyCDS.lpData);
 
                     String ParamType = sParamList[0];
@@ -609,10 +595,8 @@ namespace ArcLCM.Extension
 
         private bool IsReadOnly(string path)
         {
-            bool flag = false;
             System.IO.FileAttributes fa = System.IO.File.GetAttributes(path);
-            flag = (fa & System.IO.FileAttributes.ReadOnly) == System.IO.FileAttributes.ReadOnly;
-            return flag;
+            return (fa & System.IO.FileAttributes.ReadOnly) == System.IO.FileAttributes.ReadOnly;
         }
 
         private static System.IO.FileAttributes RemoveAttribute(System.IO.FileAttributes attributes, System.IO.FileAttributes attributesToRemove)
@@ -747,12 +731,11 @@ namespace ArcLCM.Extension
                 }
                 file.Close();
             }
-            IRasterColormap[] pRasterColormap = new IRasterColormap[1];
-            pRasterColormap[0] = new RasterColormapClass();
-            pRasterColormap[0].BlueValues = Blues.ToArray();
-            pRasterColormap[0].RedValues = Reds.ToArray();
-            pRasterColormap[0].GreenValues = Greens.ToArray();
-            return pRasterColormap[0];
+            IRasterColormap pRasterColormap = new RasterColormapClass();
+            pRasterColormap.BlueValues = Blues.ToArray();
+            pRasterColormap.RedValues = Reds.ToArray();
+            pRasterColormap.GreenValues = Greens.ToArray();
+            return pRasterColormap;
         }
 
         private IRasterColormap CreateColormapUsingIdrColorList(List<IRgbColor> IdrColorList) 
@@ -766,12 +749,11 @@ namespace ArcLCM.Extension
                 Blues.Add(IdrColorList[i].Blue / 255.0);
                 Greens.Add(IdrColorList[i].Green / 255.0);
             }
-            IRasterColormap[] pRasterColormap = new IRasterColormap[1];
-            pRasterColormap[0] = new RasterColormapClass();
-            pRasterColormap[0].BlueValues = Blues.ToArray();
-            pRasterColormap[0].RedValues = Reds.ToArray();
-            pRasterColormap[0].GreenValues = Greens.ToArray();
-            return pRasterColormap[0];
+            IRasterColormap pRasterColormap = new RasterColormapClass();
+            pRasterColormap.BlueValues = Blues.ToArray();
+            pRasterColormap.RedValues = Reds.ToArray();
+            pRasterColormap.GreenValues = Greens.ToArray();
+            return pRasterColormap;
         }
 
         private List<COLORLIST> ReadRGBColorsFromColormap(String clrFileName) 
@@ -833,8 +815,7 @@ namespace ArcLCM.Extension
         {
             try
             {
-                IRaster raster2 = lThisRasterLayer.Raster;
-                IRasterBandCollection rasterBandCollection = (IRasterBandCollection)raster2;
+                IRasterBandCollection rasterBandCollection = (IRasterBandCollection)lThisRasterLayer.Raster;
                 IRasterBand band = rasterBandCollection.Item(0);
                 IRasterDataset rasterDataset = (IRasterDataset)band;
                 IRaster2 raster = (IRaster2)rasterDataset.CreateDefaultRaster();
@@ -977,8 +958,7 @@ namespace ArcLCM.Extension
         {
             try
             {
-                IRaster raster2 = lThisRasterLayer.Raster;
-                IRasterBandCollection rasterBandCollection = (IRasterBandCollection)raster2;
+                IRasterBandCollection rasterBandCollection = (IRasterBandCollection)lThisRasterLayer.Raster;
                 IRasterBand band = rasterBandCollection.Item(0);
                 IRasterDataset rasterDataset = (IRasterDataset)band;
                 IRaster2 raster = (IRaster2)rasterDataset.CreateDefaultRaster();
@@ -1005,7 +985,6 @@ namespace ArcLCM.Extension
 
 
                     int nLegends = 0;
-                    List<int> Values = new List<int>();
                     List<String> CatCodes = new List<string>();
                     List<String> CatNames = new List<string>();
                     GetIdrRDCCatLegends(ReadIdrRDCFile(RefRDCFileName), CatCodes, CatNames, out nLegends);
@@ -1048,8 +1027,7 @@ namespace ArcLCM.Extension
         {
             try
             {
-                IRaster raster2 = lThisRasterLayer.Raster;
-                IRasterBandCollection rasterBandCollection = (IRasterBandCollection)raster2;
+                IRasterBandCollection rasterBandCollection = (IRasterBandCollection)lThisRasterLayer.Raster;
                 IRasterBand band = rasterBandCollection.Item(0);
                 IRasterDataset rasterDataset = (IRasterDataset)band;
                 IRaster2 raster = (IRaster2)rasterDataset.CreateDefaultRaster();
@@ -1061,7 +1039,6 @@ namespace ArcLCM.Extension
                     double MaxLegendValue = 0.0;
                     int nLegends = 0;
 
-                    List<int> Values = new List<int>();
                     List<String> CatCodes = new List<string>(), CatNames = new List<string>();
                     List<String> sRefRDCFile = ReadIdrRDCFile(RefRDCFileName);
                     GetMinMaxValuesFromIdrRDC(sRefRDCFile, out MinLegendValue, out MaxLegendValue);
@@ -1113,8 +1090,7 @@ namespace ArcLCM.Extension
         {
             try
             {
-                IRaster raster2 = lThisRasterLayer.Raster;
-                IRasterBandCollection rasterBandCollection = (IRasterBandCollection)raster2;
+                IRasterBandCollection rasterBandCollection = (IRasterBandCollection)lThisRasterLayer.Raster;
                 IRasterBand band = rasterBandCollection.Item(0);
                 IRasterDataset rasterDataset = (IRasterDataset)band;
                 IAlgorithmicColorRamp agColorRamp = new AlgorithmicColorRampClass();
@@ -1223,11 +1199,10 @@ namespace ArcLCM.Extension
                 UInt16 numColors = binReader.ReadUInt16();
                 binReader.BaseStream.Seek(4, System.IO.SeekOrigin.Current);
 
-                int numRecords = 0;
                 Byte[] colorVal = new Byte[3];
                 for (int i = 0; i <= numColors; i++)
                 {
-                    numRecords = binReader.Read(colorVal, 0, 3);
+                    binReader.Read(colorVal, 0, 3);
 
                     IRgbColor thisColor = new RgbColorClass();
 
@@ -1322,7 +1297,6 @@ namespace ArcLCM.Extension
             IRasterDataset rasterDataset = null;
             IRaster raster = null;
             IRasterProps rasterProps = null;
-            ISaveAs rasterSaveAs = null;
             IWorkspace workspaceOut = null;
 
             rasterWorkspace = OpenRasterWorkspace(System.IO.Path.GetDirectoryName(RasterFileName));
@@ -1455,9 +1429,7 @@ namespace ArcLCM.Extension
                     else
                     {
                         String sRandomSuffix = new Random().Next().ToString();
-                        msgg = (System.IO.Path.GetDirectoryName(RasterFileName) + @"\" + sRasName + sRandomSuffix + @".rst");
-
-                        sTempOutRasFile = msgg;
+                        sTempOutRasFile = (System.IO.Path.GetDirectoryName(RasterFileName) + @"\" + sRasName + sRandomSuffix + @".rst");
                         System.IO.File.Copy(System.IO.Path.ChangeExtension(RasterFileName, ".rdc"),
                                             System.IO.Path.ChangeExtension(sTempOutRasFile, ".rdc"),
                                             true);
@@ -1511,7 +1483,6 @@ namespace ArcLCM.Extension
                     if (System.IO.File.Exists(SmpTempFile)) System.IO.File.Delete(SmpTempFile);
                 }
                 raster = null;
-                rasterSaveAs = null;
                 rasterDataset = null;
                 return true;
             }
@@ -1962,7 +1933,7 @@ namespace ArcLCM.Extension
         private void ConnectToFolder(String FolderName)
         {
             IGxApplication CatalogApp = fApplication as IGxApplication;
-            IGxFolder pFolder = CatalogApp.Catalog.ConnectFolder(FolderName);
+            CatalogApp.Catalog.ConnectFolder(FolderName);
             CatalogApp.Refresh("0");                     
         }
 
