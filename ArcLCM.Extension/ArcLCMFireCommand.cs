@@ -1206,9 +1206,9 @@ namespace ArcLCM.Extension
 
                     IRgbColor thisColor = new RgbColorClass();
 
-                    thisColor.Red = (int)colorVal[0];
-                    thisColor.Green = (int)colorVal[1];
-                    thisColor.Blue = (int)colorVal[2];
+                    thisColor.Red = colorVal[0];
+                    thisColor.Green = colorVal[1];
+                    thisColor.Blue = colorVal[2];
 
                     IdrColorList.Add(thisColor);
                 }
@@ -2009,7 +2009,7 @@ namespace ArcLCM.Extension
             {
                 for (int i = 0; i <= AppROT.Count - 1; i++)
                 {
-                    ApplicationName = ((IApplication)AppROT[i]).Name;
+                    ApplicationName = AppROT[i].Name;
                     if (ApplicationName == "ArcMap")
                     {
                         if (i1 == 0)
