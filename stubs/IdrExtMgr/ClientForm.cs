@@ -31,7 +31,7 @@ namespace IdrExtMgr
         {
             if (m.Msg == WindowsAPIWrapper.WM_COPYDATA)
                 Received.Add(m.WParam + ": " + ((WindowsAPIWrapper.COPYDATASTRUCT)m.GetLParam(typeof(WindowsAPIWrapper.COPYDATASTRUCT))).lpData);
-            else if (m.Msg == 2060 || m.Msg == 2061)
+            else if (m.Msg == ArcLCMFireCommand.WM_ARCWIN_STATE_CHANGED || m.Msg == 2061)
                 Received.Add(m.Msg + ": " + m.WParam + " " + m.LParam);
             else
             {

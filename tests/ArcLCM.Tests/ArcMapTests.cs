@@ -128,7 +128,7 @@ namespace ArcLCM.Tests
                 host.Button.OnClick();
                 Assert.True(host.Button.Checked);
                 Application.DoEvents();
-                Assert.Equal("9494 2", host.Reply(2060));
+                Assert.Equal("9494 2", host.Reply(ArcLCMFireCommand.WM_ARCWIN_STATE_CHANGED));
                 Assert.EndsWith("IdrExtMgr.exe -app 0", Assert.Single(Host.Clients()).Value);
 
                 Host.EndClients();
