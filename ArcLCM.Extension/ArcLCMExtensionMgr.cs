@@ -113,23 +113,23 @@ namespace ArcLCM.Extension
 
         bool IsFirstArcMapInstance()
         {
-            IAppROT m_appROT = new AppROTClass();
+            IAppROT appROT = new AppROTClass();
             bool bIsFirstInstance = true;
-            string m_appName = null;
+            string appName = null;
             int nOtherARCMAPInstanceCount = 0;
 
             try {
                 // This counts every running application registered under the name "ArcMap", and
                 // the result is true only when that count is zero.
-                for (int nAppIndex = 0; nAppIndex <= m_appROT.Count - 1; nAppIndex++) {
-                    m_appName = m_appROT[nAppIndex].Name;
-                    if (m_appName == "ArcMap")
+                for (int nAppIndex = 0; nAppIndex <= appROT.Count - 1; nAppIndex++) {
+                    appName = appROT[nAppIndex].Name;
+                    if (appName == "ArcMap")
                         nOtherARCMAPInstanceCount++;
                 }
 
                 bIsFirstInstance = (nOtherARCMAPInstanceCount == 0);
             } finally {
-                m_appROT = null;
+                appROT = null;
             }
 
             return bIsFirstInstance;
@@ -212,8 +212,8 @@ namespace ArcLCM.Extension
                 Rectangle appWindowRect = Screen.GetWorkingArea(new System.Drawing.Point(0, 0));
 
                 try {
-                    IWindowPosition m_appWindow = fApplication as IWindowPosition;
-                    m_appWindow.Move(Value, 0, appWindowRect.Right - Value, appWindowRect.Bottom);
+                    IWindowPosition appWindow = fApplication as IWindowPosition;
+                    appWindow.Move(Value, 0, appWindowRect.Right - Value, appWindowRect.Bottom);
                 } catch (Exception e) {
                     throw e;
                 }

@@ -893,7 +893,7 @@ namespace ArcLCM.Extension
         {
             try
             {                
-                String line1 = null, line2 = null;
+                String sKey = null, sValue = null;
                 int sCats = 0;
 
                 if (outCatCodeList == null)
@@ -909,14 +909,14 @@ namespace ArcLCM.Extension
 
                 for (int i = 0; i < inRDCPropList.Count; i++)
                 {
-                    line1 = inRDCPropList[i].Substring(0, 14);
-                    line2 = inRDCPropList[i].Substring(14);
-                    if (line1.ToLower().IndexOf("legend cats") != -1)
-                        Int32.TryParse(line2, out sCats);
-                    if (line1.Substring(0, 4).ToLower().Equals("code"))
+                    sKey = inRDCPropList[i].Substring(0, 14);
+                    sValue = inRDCPropList[i].Substring(14);
+                    if (sKey.ToLower().IndexOf("legend cats") != -1)
+                        Int32.TryParse(sValue, out sCats);
+                    if (sKey.Substring(0, 4).ToLower().Equals("code"))
                     {
-                        outCatCodeList.Add(line1.Substring(4,8).Trim());
-                        outCatNameList.Add(line2.Trim());
+                        outCatCodeList.Add(sKey.Substring(4,8).Trim());
+                        outCatNameList.Add(sValue.Trim());
                     }
                 }
                 Cats = sCats;
@@ -933,17 +933,17 @@ namespace ArcLCM.Extension
         {
             try
             {
-                String line1 = null, line2 = null;
+                String sKey = null, sValue = null;
                 double sMinValue = 0.0, sMaxValue = 0.0;
                 for (int i = 0; i < inRDCPropList.Count; i++)
                 {
-                    line1 = inRDCPropList[i].Substring(0, 14);
-                    line2 = inRDCPropList[i].Substring(14);
+                    sKey = inRDCPropList[i].Substring(0, 14);
+                    sValue = inRDCPropList[i].Substring(14);
 
-                    if (line1.ToLower().IndexOf("min. value") != -1)
-                        Double.TryParse(line2, out sMinValue);
-                    if (line1.ToLower().IndexOf("max. value") != -1)
-                        Double.TryParse(line2, out sMaxValue);
+                    if (sKey.ToLower().IndexOf("min. value") != -1)
+                        Double.TryParse(sValue, out sMinValue);
+                    if (sKey.ToLower().IndexOf("max. value") != -1)
+                        Double.TryParse(sValue, out sMaxValue);
                 }
                 MinValue = sMinValue;
                 MaxValue = sMaxValue;
@@ -1154,12 +1154,12 @@ namespace ArcLCM.Extension
 
                 if (rasterStats.Maximum > rasterStats.Minimum)
                 {
-                    IClassify ijenksclass = new EqualIntervalClass();
+                    IClassify equalInterval = new EqualIntervalClass();
                     int nBreaks = _classCount;
-                    (ijenksclass as IClassifyMinMax2).ClassifyMinMax(rasterStats.Minimum, rasterStats.Maximum, ref nBreaks);
-                    object classBreaks = ijenksclass.ClassBreaks;
-                    UID i1 = ijenksclass.ClassID;
-                    (rasterClassifyColorRampRendererNew as IRasterClassifyUIProperties).ClassificationMethod = i1;
+                    (equalInterval as IClassifyMinMax2).ClassifyMinMax(rasterStats.Minimum, rasterStats.Maximum, ref nBreaks);
+                    object classBreaks = equalInterval.ClassBreaks;
+                    UID classID = equalInterval.ClassID;
+                    (rasterClassifyColorRampRendererNew as IRasterClassifyUIProperties).ClassificationMethod = classID;
 
                     rasterClassifyColorRampRendererNew.ClassCount = _classCount;
                     rasterRendererNew.Update();
@@ -1979,14 +1979,14 @@ namespace ArcLCM.Extension
         private int GetAppRotIndex(IApplication App)
         {
             IAppROT AppROT = new AppROTClass();
-            int GetAppRotIndex = -1;
+            int iAppIndex = -1;
             try
             {
                 for (int i = 0; i <= AppROT.Count - 1; i++)
                 {
                     if (AppROT[i] == App)
                     {
-                        GetAppRotIndex = i;
+                        iAppIndex = i;
                         break;
                     }
                 }
@@ -1996,13 +1996,13 @@ namespace ArcLCM.Extension
                 AppROT = null;
             }
 
-            return GetAppRotIndex;
+            return iAppIndex;
         }
 
         private int GetAppRotIndex(String ExtAppName)
         {
             IAppROT AppROT = new AppROTClass();
-            int GetAppRotIndex = -1;
+            int iAppIndex = -1;
             string ApplicationName = null;
             int i1 = 0;
             try
@@ -2014,14 +2014,14 @@ namespace ArcLCM.Extension
                     {
                         if (i1 == 0)
                         {
-                            GetAppRotIndex = i;
+                            iAppIndex = i;
                             
                             fApplication = AppROT[i];
                             i1++;
                         } 
                         else 
                         {
-                            GetAppRotIndex = -9;
+                            iAppIndex = -9;
                             i1++;
                             break;
                         }
@@ -2033,7 +2033,7 @@ namespace ArcLCM.Extension
                 AppROT = null;
             }
 
-            return GetAppRotIndex;
+            return iAppIndex;
         }
         private void Set_AppIndex(int Value)
         {
